@@ -165,7 +165,8 @@ public class HuntronUtils : IHuntronUtils
         icImagingControl0.Device = (string)icImagingControl0.Devices[0];
         icImagingControl0.DeviceFrameRate = (float)7.5;
         icImagingControl0.LiveStart();
-        VCDProp0 = TIS.Imaging.VCDHelpers.VCDSimpleModule.GetSimplePropertyContainer(icImagingControl0.VCDPropertyItems);
+        SimpleProperty = VCDProp0 = TIS.Imaging.VCDHelpers.VCDSimpleModule.GetSimplePropertyContainer(icImagingControl0.VCDPropertyItems);
+        disableAutomatics();
 
         //Check which camera is first camera
         int i = 0;
@@ -178,7 +179,8 @@ public class HuntronUtils : IHuntronUtils
         icImagingControl1.Device = (string)icImagingControl1.Devices[i];
         icImagingControl1.DeviceFrameRate = (float)7.5;
         icImagingControl1.LiveStart();
-        VCDProp1 = TIS.Imaging.VCDHelpers.VCDSimpleModule.GetSimplePropertyContainer(icImagingControl1.VCDPropertyItems);
+        SimpleProperty = VCDProp1 = TIS.Imaging.VCDHelpers.VCDSimpleModule.GetSimplePropertyContainer(icImagingControl1.VCDPropertyItems);
+        disableAutomatics();
     }
 
     public void limitSwitchXYXYMSI(bool x1Switch, bool y1Switch, bool x2Switch, bool y2Switch)
@@ -197,7 +199,7 @@ public class HuntronUtils : IHuntronUtils
     public void convertXY2toXY1MSI(ref double x2, ref double y2, bool probe)
     {
         probe = false;
-        XYconversion = gProber.ConvertXY1ToXY2(ref x2, ref y2, probe);
+        XYconversion = gProber.ConvertXY2ToXY1(ref x2, ref y2, probe);
     }
 
     private void _checkError(Prober.ProberError error)

@@ -95,6 +95,10 @@ namespace HuntronProber
         {
             return true;
         }
+        public bool ConvertXY2ToXY1(ref double x, ref double y, bool probe)
+        {
+            return true;
+        }
         public string ErrorMessage(ProberError error)
         {
             return error.ToString();
