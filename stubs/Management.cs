@@ -7,15 +7,15 @@ namespace System.Management
 {
     public class ManagementObject
     {
-        readonly Dictionary<string, object> properties;
+        readonly string caption;
 
-        public ManagementObject(Dictionary<string, object> properties)
+        public ManagementObject(string caption)
         {
-            this.properties = properties;
+            this.caption = caption;
         }
         public object this[string name]
         {
-            get { return properties[name]; }
+            get { return name == "Caption" ? caption : null; }
         }
     }
 
@@ -26,10 +26,8 @@ namespace System.Management
         }
         public IEnumerable<ManagementObject> Get()
         {
-            foreach (var caption in new[] { "Communications Port (COM1)", "HS-20USB (COM3)" })
-            {
-                yield return new ManagementObject(new Dictionary<string, object> { { "Caption", caption } });
-            }
+            yield return new ManagementObject("Communications Port (COM1)");
+            yield return new ManagementObject("HS-20USB (COM3)");
         }
     }
 
