@@ -18,7 +18,7 @@ public class ServerTests
     sealed class Client : IDisposable
     {
         readonly Thread server;
-        readonly Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        readonly Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 10000 };
 
         public Client(string mode)
         {
@@ -48,11 +48,26 @@ public class ServerTests
             return Encoding.ASCII.GetString(text, 4, BigEndianReader.readInt(ref text));
         }
 
-        byte[] Request(DataType type, object[] args)
+        public static byte[] Packet(DataType type, params object[] args)
         {
             var body = new object[] { (int)type }.Concat(args)
                 .SelectMany(a => (a is int ? BitConverter.GetBytes((int)a) : BitConverter.GetBytes((double)a)).Reverse()).ToArray();
-            socket.Send(BitConverter.GetBytes(body.Length).Reverse().Concat(body).ToArray());
+            return BitConverter.GetBytes(body.Length).Reverse().Concat(body).ToArray();
+        }
+
+        public void Send(byte[] bytes)
+        {
+            socket.Send(bytes);
+        }
+
+        byte[] Request(DataType type, object[] args)
+        {
+            Send(Packet(type, args));
+            return Read(type);
+        }
+
+        public byte[] Read(DataType type)
+        {
             var length = Receive(4);
             var answer = Receive(BigEndianReader.readInt(ref length));
             Assert.Equal((int)type, BigEndianReader.readInt(ref answer));
@@ -171,6 +186,27 @@ public class ServerTests
             client.Answer(DataType.INITIALIZE);
             Assert.Contains("MaxXY speed can not be larger than 3000", client.Error(DataType.SET_STEPS_PER_SECOND, 3001.0, 1000.0));
             Assert.Contains("Unkown DataType:99", client.Error((DataType)99));
+            client.Send(new byte[4]);
+            Assert.Equal(1, client.Read(DataType.XY_QUERY)[0]);
+            Assert.Empty(client.Answer(DataType.RESET));
+        }
+    }
+
+    [Fact]
+    public void AnswersRequestsThatShareOrSplitAReceive()
+    {
+        using (var client = new Client("simulate"))
+        {
+            var move = Client.Packet(DataType.MOVEZZ, 5.0, 6.25);
+            client.Send(move.Concat(Client.Packet(DataType.ZZ_QUERY)).ToArray());
+            Assert.Equal(0, client.Read(DataType.MOVEZZ)[0]);
+            Assert.Equal(new[] { 5.0, 6.25 }, Doubles(client.Read(DataType.ZZ_QUERY).Skip(1).ToArray()));
+            move = Client.Packet(DataType.MOVEZZ, 7.0, 8.5);
+            client.Send(move.Take(10).ToArray());
+            Thread.Sleep(200);
+            client.Send(move.Skip(10).ToArray());
+            Assert.Equal(0, client.Read(DataType.MOVEZZ)[0]);
+            Assert.Equal(new[] { 7.0, 8.5 }, Doubles(client.Answer(DataType.ZZ_QUERY)));
         }
     }
 }

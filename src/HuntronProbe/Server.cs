@@ -42,6 +42,7 @@ namespace HuntronProbe
 			public const int BufferSize = 1024;
 			public Socket workSocket = null;
 			public byte[] buffer = new byte[BufferSize];
+			public byte[] received = new byte[0];
 		}
 
 		public static void Main(String[] args)
@@ -109,9 +110,17 @@ namespace HuntronProbe
 		            return;
 		        }
 
-		        // There  might be more data, so store the data received so far.
-		        var buffer = state.buffer;
-		        processMessage(buffer, handler);
+		        // There  might be more data, so store the data received so far
+		        // and handle each whole packet in it.
+		        var buffer = state.received.Concat(state.buffer.Take(bytesRead)).ToArray();
+		        var content = buffer;
+		        int packetLength;
+		        while (content.Length >= 4 && (packetLength = BigEndianReader.readInt(ref content)) <= content.Length)
+		        {
+		            processMessage(buffer, handler);
+		            buffer = content = content.Skip(packetLength).ToArray();
+		        }
+		        state.received = buffer;
 
 
 		        // Not all data received. Get more.
@@ -156,9 +165,10 @@ namespace HuntronProbe
 			// Prep the buffer to be only the payload before parsing
 			byte[] payloadArray = content.Take(packetLength).ToArray();
 
-			var dataType = (DataType) BigEndianReader.readInt(ref payloadArray);
+			var dataType = default(DataType);
 			try
 			{
+				dataType = (DataType) BigEndianReader.readInt(ref payloadArray);
 				handlePacket(handler, dataType, payloadArray);
 			}
 			catch (Exception exception)
