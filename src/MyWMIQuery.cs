@@ -22,7 +22,7 @@ public class MyWMIQuery
                 {
                     string stringValue = Regex.Match(queryObj["Caption"].ToString(), @"COM?\d+").Value;
                     stringValue = Regex.Match(stringValue, @"\d+").Value;
-                    int numberValue = Int32.Parse(stringValue);
+                    Int32.TryParse(stringValue, out int numberValue);
                     Prober.ProberPort port = (Prober.ProberPort)numberValue;
                     return port;
                 }

@@ -1,5 +1,5 @@
 // Stand-in for WMI (System.Management), which Mono does not implement: a PnP device query lists
-// the devices of the stand-in station, the prober on COM3 among them.
+// the devices of the stand-in station, the prober on COM3 among them (Captions).
 using System;
 using System.Collections.Generic;
 
@@ -21,13 +21,17 @@ namespace System.Management
 
     public class ManagementObjectSearcher
     {
+        public static readonly List<string> Captions = new List<string> { "Communications Port (COM1)", "HS-20USB (COM3)" };
+
         public ManagementObjectSearcher(string scope, string query)
         {
         }
         public IEnumerable<ManagementObject> Get()
         {
-            yield return new ManagementObject("Communications Port (COM1)");
-            yield return new ManagementObject("HS-20USB (COM3)");
+            foreach (var caption in Captions)
+            {
+                yield return new ManagementObject(caption);
+            }
         }
     }
 

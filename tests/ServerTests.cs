@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -149,6 +150,15 @@ public class ServerTests
     public void FindsTheProberComPortThroughWmi()
     {
         Assert.Equal((Prober.ProberPort)3, MyWMIQuery.displayDevices());
+        ManagementObjectSearcher.Captions[1] = "HS-20USB";
+        try
+        {
+            Assert.Equal((Prober.ProberPort)0, MyWMIQuery.displayDevices());
+        }
+        finally
+        {
+            ManagementObjectSearcher.Captions[1] = "HS-20USB (COM3)";
+        }
     }
 
     [Fact]
