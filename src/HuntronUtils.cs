@@ -126,11 +126,11 @@ public class HuntronUtils : IHuntronUtils
     }
     public void driveEnable5VMSI(int zHead = 1, bool drive1 = false, bool drive2 = false, bool drive3 = false, bool drive4 = false)
     {
-        gProber.DriveEnable5V(1, false, false, false, false);
+        gProber.DriveEnable5V(zHead, drive1, drive2, drive3, drive4);
     }
     public void driveEnable24VMSI(int zHead = 1, bool drive1 = false, bool drive2 = false, bool drive3 = false, bool drive4 = false)
     {
-        gProber.DriveEnable24V(1, false, false, false, false);
+        gProber.DriveEnable24V(zHead, drive1, drive2, drive3, drive4);
     }
     public void queryXYXYMSI(ref double z1_x, ref double z1_y, ref double z2_x, ref double z2_y, bool X2Y2 = false, int delay = -1, bool Z = false)
     {
@@ -155,7 +155,7 @@ public class HuntronUtils : IHuntronUtils
     }
     public void closeMSI()
     {
-        gProber.Close();
+        gProber?.Close();
     }
     /// <summary>
     /// Camera Methods
