@@ -151,6 +151,8 @@ public class SimulatedUtils : IHuntronUtils
 
 
 		x.Flush();
+		drawFont.Dispose();
+		x.Dispose();
 
 		return exampleBitmap;
 	}
