@@ -90,7 +90,7 @@ namespace HuntronProbe
 			// Create the state object.
 			var state = new StateObject();
 			state.workSocket = handler;
-			handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
+			handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None,
 				ReadCallback, state);
 		}
 
@@ -124,7 +124,7 @@ namespace HuntronProbe
 
 
 		        // Not all data received. Get more.
-		        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
+		        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None,
 		            ReadCallback, state);
 		    }
 		    catch (SocketException e)
@@ -136,7 +136,7 @@ namespace HuntronProbe
 		private static void Send(Socket handler, byte[] data)
 		{
 			// Begin sending the data to the remote device.
-			handler.BeginSend(data, 0, data.Length, 0,
+			handler.BeginSend(data, 0, data.Length, SocketFlags.None,
 				SendCallback, handler);
 		}
 
@@ -148,7 +148,7 @@ namespace HuntronProbe
 				var handler = (Socket) ar.AsyncState;
 
 				// Complete sending the data to the remote device.
-				var bytesSent = handler.EndSend(ar);
+				handler.EndSend(ar);
 			}
 			catch (Exception e)
 			{
@@ -233,18 +233,18 @@ namespace HuntronProbe
 						case DataType.MOVEXY:
 							// moves prober to xy location
 
-							var visitor1X = BigEndianReader.readDouble(ref payloadArray);
-							var visitor1Y = BigEndianReader.readDouble(ref payloadArray);
-							var visitor2X = BigEndianReader.readDouble(ref payloadArray);
-							var visitor2Y = BigEndianReader.readDouble(ref payloadArray);
-							_huntronUtils.moveXYXYPositionMSI(visitor1X,visitor1Y,visitor2X,visitor2Y);							
+							var x1 = BigEndianReader.readDouble(ref payloadArray);
+							var y1 = BigEndianReader.readDouble(ref payloadArray);
+							var x2 = BigEndianReader.readDouble(ref payloadArray);
+							var y2 = BigEndianReader.readDouble(ref payloadArray);
+							_huntronUtils.moveXYXYPositionMSI(x1,y1,x2,y2);							
 							sendPacket(handler, dataType, memoryStream);
 							break;
 						case DataType.MOVEZZ:
 							// move z position 								
-							var visitor1Z = BigEndianReader.readDouble(ref payloadArray);
-							var visitor2Z = BigEndianReader.readDouble(ref payloadArray);
-							_huntronUtils.moveZZPositionMSI(visitor1Z, visitor2Z);						
+							var z1 = BigEndianReader.readDouble(ref payloadArray);
+							var z2 = BigEndianReader.readDouble(ref payloadArray);
+							_huntronUtils.moveZZPositionMSI(z1, z2);						
 							sendPacket(handler, dataType, memoryStream);
 							break;
 						case DataType.INITIALIZE:
@@ -329,22 +329,22 @@ namespace HuntronProbe
 		{
 			using (var memoryStream = new MemoryStream())
 			{
-				var serverPacketRecievedLength = 0L;
-				using (var memoryStream2 = new MemoryStream())
+				var bodyLength = 0L;
+				using (var bodyStream = new MemoryStream())
 				{
-					using (var bw = new BinaryWriter(memoryStream2))
+					using (var bw = new BinaryWriter(bodyStream))
 					{
 						bw.Write(IPAddress.HostToNetworkOrder((int) type));
 						bw.Write(error);										
 						bw.Write(payloadStream.ToArray());
 					
-						serverPacketRecievedLength = memoryStream2.Length;
+						bodyLength = bodyStream.Length;
 					}
 
 					using (var bw = new BinaryWriter(memoryStream))
 					{
-						bw.Write(IPAddress.HostToNetworkOrder((int)serverPacketRecievedLength));						
-						bw.Write(memoryStream2.ToArray());
+						bw.Write(IPAddress.HostToNetworkOrder((int)bodyLength));						
+						bw.Write(bodyStream.ToArray());
 					}
 				}
 				Send(handler, memoryStream.ToArray());
