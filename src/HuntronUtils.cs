@@ -20,7 +20,7 @@ public class HuntronUtils : IHuntronUtils
     public bool XYconversion;
     public HuntronUtils()
     {
-        port = MyWMIQuery.displayDevices();
+        port = MyWMIQuery.findProberPort();
         Console.WriteLine("port:" + port);
     }
     public void Initalize()
@@ -163,7 +163,7 @@ public class HuntronUtils : IHuntronUtils
     public void initCamerasMSI()
     {
         icImagingControl0.Device = (string)icImagingControl0.Devices[0];
-        icImagingControl0.DeviceFrameRate = (float)7.5;
+        icImagingControl0.DeviceFrameRate = 7.5f;
         icImagingControl0.LiveStart();
         SimpleProperty = VCDProp0 = TIS.Imaging.VCDHelpers.VCDSimpleModule.GetSimplePropertyContainer(icImagingControl0.VCDPropertyItems);
         disableAutomatics();
@@ -177,7 +177,7 @@ public class HuntronUtils : IHuntronUtils
 
         //Second camera
         icImagingControl1.Device = (string)icImagingControl1.Devices[i];
-        icImagingControl1.DeviceFrameRate = (float)7.5;
+        icImagingControl1.DeviceFrameRate = 7.5f;
         icImagingControl1.LiveStart();
         SimpleProperty = VCDProp1 = TIS.Imaging.VCDHelpers.VCDSimpleModule.GetSimplePropertyContainer(icImagingControl1.VCDPropertyItems);
         disableAutomatics();

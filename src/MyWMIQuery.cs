@@ -7,7 +7,7 @@ using HuntronProber;
 public class MyWMIQuery
 {
     static private string huntronName = "HS-20USB";
-    public static Prober.ProberPort displayDevices()
+    public static Prober.ProberPort findProberPort()
     {
         try
         {
@@ -23,8 +23,7 @@ public class MyWMIQuery
                     string stringValue = Regex.Match(queryObj["Caption"].ToString(), @"COM?\d+").Value;
                     stringValue = Regex.Match(stringValue, @"\d+").Value;
                     Int32.TryParse(stringValue, out int numberValue);
-                    Prober.ProberPort port = (Prober.ProberPort)numberValue;
-                    return port;
+                    return (Prober.ProberPort)numberValue;
                 }
             }
             return 0;

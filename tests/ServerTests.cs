@@ -149,11 +149,11 @@ public class ServerTests
     [Fact]
     public void FindsTheProberComPortThroughWmi()
     {
-        Assert.Equal((Prober.ProberPort)3, MyWMIQuery.displayDevices());
+        Assert.Equal((Prober.ProberPort)3, MyWMIQuery.findProberPort());
         ManagementObjectSearcher.Captions[1] = "HS-20USB";
         try
         {
-            Assert.Equal((Prober.ProberPort)0, MyWMIQuery.displayDevices());
+            Assert.Equal((Prober.ProberPort)0, MyWMIQuery.findProberPort());
         }
         finally
         {
