@@ -6,24 +6,20 @@ public static class BigEndianReader
     public static int readInt(ref byte[] buffer)
     {
         byte[] integerInBytes = buffer.Take(4).ToArray();
-        byte[] subsetOfBuffer = buffer.Skip(4).ToArray();
-        buffer = subsetOfBuffer;
+        buffer = buffer.Skip(4).ToArray();
         return integerInBytes[0] << 24 | integerInBytes[1] << 16 | integerInBytes[2] << 8 | integerInBytes[3];
     }
     public static double readDouble(ref byte[] buffer)
     {
         byte[] doubleInBytes = buffer.Take(8).ToArray();
-        byte[] subsetOfBuffer = buffer.Skip(8).ToArray();
-        buffer = subsetOfBuffer;
+        buffer = buffer.Skip(8).ToArray();
         Array.Reverse(doubleInBytes);
-        double result = BitConverter.ToDouble(doubleInBytes, 0);
-        return result;
+        return BitConverter.ToDouble(doubleInBytes, 0);
     }
     public static bool readBool(ref byte[] buffer)
     {
         byte[] boolInBytes = buffer.Take(1).ToArray();
-        byte[] subsetOfBuffer = buffer.Skip(1).ToArray();
-        buffer = subsetOfBuffer;
+        buffer = buffer.Skip(1).ToArray();
         return boolInBytes[0] != 0;
     }
 	

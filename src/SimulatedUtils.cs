@@ -128,12 +128,12 @@ public class SimulatedUtils : IHuntronUtils
 	public System.Drawing.Bitmap captureImage(int CameraIndex)
 	{
 		System.Drawing.Bitmap exampleBitmap = new System.Drawing.Bitmap(1024, 768, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-		System.Drawing.Graphics x = System.Drawing.Graphics.
+		System.Drawing.Graphics graphics = System.Drawing.Graphics.
 		            FromImage(exampleBitmap);
 
-		x.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-		x.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-		x.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
+		graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+		graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+		graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
 
 		/* Create string to draw. */
 		System.String drawString = "Test";
@@ -147,12 +147,12 @@ public class SimulatedUtils : IHuntronUtils
 		    exampleBitmap.Width, exampleBitmap.Height);
 
 		/* Draw string to bitmap. */
-		x.DrawString(drawString, drawFont, System.Drawing.Brushes.Red, drawRect);
+		graphics.DrawString(drawString, drawFont, System.Drawing.Brushes.Red, drawRect);
 
 
-		x.Flush();
+		graphics.Flush();
 		drawFont.Dispose();
-		x.Dispose();
+		graphics.Dispose();
 
 		return exampleBitmap;
 	}
